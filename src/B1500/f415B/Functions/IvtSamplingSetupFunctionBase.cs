@@ -13,8 +13,6 @@ using Agilent.B1500.Instrumentation.Models.Spa.Primitives;
 using Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface;
 using Agilent.B1500.Library;
 
-using EM = Agilent.B1500.Instrumentation.Models.ValraNix.Intrinsics.ErrorMessage;
-using FD = Agilent.B1500.Instrumentation.Models.ValraNix.Functions.Descriptors;
 
 namespace Agilent.B1500.Instrumentation.Models.ValraNix.Functions {
     public abstract class IvtSamplingSetupFunctionBase : MeasurementFunction, IIvtSamplingSetupFunction {

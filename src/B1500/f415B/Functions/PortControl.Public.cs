@@ -4,7 +4,6 @@ using Agilent.B1500.Instrumentation.Models.ValraNix.Intrinsics;
 using Agilent.B1500.Instrumentation.Models.ValraNix.Primitives;
 using Agilent.B1500.Instrumentation.Models.Spa.Functions;
 
-using FD = Agilent.B1500.Instrumentation.Models.ValraNix.Functions.Descriptors;
 
 namespace Agilent.B1500.Instrumentation.Models.ValraNix.Functions {
     public class PortControl : Setup, IPortControl {

@@ -6,7 +6,6 @@ using Agilent.B1500.Instrumentation.Models.ValraNix.Primitives;
 using Agilent.B1500.Instrumentation.Models.Spa.Functions;
 using Agilent.B1500.Instrumentation.Models.Spa.Functions.ServiceInterface;
 
-using FD = Agilent.B1500.Instrumentation.Models.ValraNix.Functions.Descriptors;
 
 namespace Agilent.B1500.Instrumentation.Models.ValraNix.Functions {
     public class RegularCalibration : Setup, Agilent.B1500.Instrumentation.Models.Spa.Functions.ServiceInterface.IRegularCalibration, Agilent.B1500.Instrumentation.Models.Spa.Functions.IRegularCalibration, IDisposable {
@@ -24,7 +23,7 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Functions {
             : this(context, callback, CalibrationItem.CreateFullSet(context)) {
         }
 
-        public RegularCalibration(ISetupContext context, Callback callback, ICalibrationItem[] items)
+        public RegularCalibration(ISetupContext context, Callback callback, Agilent.B1500.Instrumentation.Models.Spa.Functions.ServiceInterface.ICalibrationItem[] items)
             : base(context) {
             Throw.ForNull(callback);
             Throw.ForNull(items);

@@ -9,7 +9,6 @@ using Agilent.B1500.Instrumentation.Models.Spa.Primitives;
 using Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.Spa.Functions;
 using Agilent.B1500.Instrumentation.Models.Spa.Functions.ServiceInterface;
-using Agilent.B1500.Resources;
 using TimeoutException = Agilent.B1500.Instrumentation.Bus.ServiceInterface.TimeoutException;
 
 namespace Agilent.B1500.Instrumentation.Models.ValraNix.Functions

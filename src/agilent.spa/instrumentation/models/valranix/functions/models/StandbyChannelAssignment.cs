@@ -2,7 +2,6 @@ using System.Xml.Serialization;
 using System;
 using InterOp = Agilent.B1500.InterOpModels;
 using Data = Agilent.B1500.DataModels;
-using ObjModels = Agilent.B1500.ObjectModels;
 using Svc = Agilent.B1500.Instrumentation.Models.Spa.Functions.ServiceInterface;
 using Intr = Agilent.B1500.Instrumentation.Models.ValraNix.Intrinsics;
 using Psvc = Agilent.B1500.Instrumentation.Models.ValraNix.Primitives.ServiceInterface;
