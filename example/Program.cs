@@ -1,6 +1,12 @@
 using System;
 using System.Threading;
+using System.IO;
+using System.Linq;
+using Agilent.B1500.DataModels;
+using Agilent.B1500.Instrumentation.Models.Spa.Functions;
 using Agilent.B1500.Instrumentation.Models.ValraNix.Functions;
+using Agilent.B1500.Instrumentation.Models.ValraNix.Primitives.ServiceInterface;
+using Agilent.B1500.Library;
 using Agilent.B1500.Instrumentation.Models.ValraNix.Primitives;
 using Agilent.B1500.Stubs;
 
@@ -15,6 +21,7 @@ namespace Agilent.B1500.Example
         {
             AnalyzerStandIn analyzer = new AnalyzerStandIn("B1511B,0;B1517A,0;B1525A,0");
             analyzer.FailingSlots.Add(2);
+            FunctionModule.Folder = Path.Combine(Path.GetTempPath(), "b1500-example");
             Setup.GlobalContext = new SetupContext(new Cuio(analyzer));
             ISetupContext context = Setup.GlobalContext;
 
@@ -40,11 +47,42 @@ namespace Agilent.B1500.Example
                 }
             }
 
+            // the failed slot stays masked until it passes: unmask it for the jobs below
+            context.Configuration.Unmask(Instrumentation.Models.ValraNix.Intrinsics.ModuleSlot.Of(2));
+
             Console.WriteLine("Port control:");
             context.Cuio.Write(new Instrumentation.Models.ValraNix.Intrinsics.Command("DV", 1, 0, 1.5, 0.01));
             Console.WriteLine("  SMU1 before idle: {0} {1}", analyzer[1].Mode, analyzer[1].Value);
             new PortControl(context).Idle();
             Console.WriteLine("  SMU1 after idle:  {0} {1}", analyzer[1].Mode, analyzer[1].Value);
+        
+            Console.WriteLine("Selector preset (SMU1 SMU fixed on channel 1, SMU2 aux based on channel 2):");
+            SelectorPresetManager.Sync();
+            SelectorSwitching switching = SelectorPresetManager.SelectorSwitching;
+            switching.Enabled = true;
+            switching[0].Unit = new SmuDescriptor("SMU1");
+            switching[1].Unit = new SmuDescriptor("SMU2");
+            switching[1].SelectorSwitching = SelectorSwitchingItem.SwitchingOption.AuxBased;
+            SelectorPresetManager.Terminate();
+            SelectorPresetManager.Reset();
+            SelectorPresetManager.Sync();
+            SelectorPresetManager.RestoreSelectorPreset();
+            Console.WriteLine("  selector ports 1-4 (0 open, 1 SMU, 2 aux): {0}", string.Join(" ", analyzer.SelectorPorts.Skip(1)));
+            SelectorPresetManager.SelectorSwitching.Terminate();
+
+            Console.WriteLine("Standby (SMU1 at 1.5 V, SMU2 at 1 mA):");
+            StandbyChannelManager.Reset();
+            StandbyChannelControl standby = StandbyChannelManager.Control;
+            standby.Definition[0].Source = new QualifiedDouble(1.5);
+            standby.Definition[0].Standby = true;
+            standby.Definition[1].ModeIO = "I";
+            standby.Definition[1].Source = new QualifiedDouble(1E-3);
+            standby.Definition[1].Standby = true;
+            standby.StandbyOn();
+            new PortControl(context).Idle();
+            Console.WriteLine("  on, after idle: SMU1 {0} {1}, SMU2 {2} {3}", analyzer[1].Mode, analyzer[1].Value, analyzer[2].Mode, analyzer[2].Value);
+            StandbyChannelManager.Terminate();
+            Console.WriteLine("  off:            SMU1 {0} {1}, SMU2 {2} {3}", analyzer[1].Mode, analyzer[1].Value, analyzer[2].Mode, analyzer[2].Value);
         }
     }
 }

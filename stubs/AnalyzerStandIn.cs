@@ -50,6 +50,11 @@ namespace Agilent.B1500.Stubs
         public List<string> Received { get; } = new List<string>();
 
         /// <summary>
+        /// The status of selector ports 1 to 4 (index 0 unused): 0 open, 1 SMU, 2 aux.
+        /// </summary>
+        public int[] SelectorPorts { get; } = new int[5];
+
+        /// <summary>
         /// The output of a channel.
         /// </summary>
         public Output this[int channel]
@@ -152,6 +157,9 @@ namespace Agilent.B1500.Stubs
                 case "DV":
                 case "DI":
                     Smu(p[0]).Force(mnemonic[1], p[2], p[3]);
+                    break;
+                case "ERSSP":
+                    SelectorPorts[(int) p[0]] = p[1] >= 0 && p[1] <= 2 && p[0] >= 1 ? (int) p[1] : throw new ArgumentException();
                     break;
                 default:
                     ExecuteMeasurement(mnemonic, p);

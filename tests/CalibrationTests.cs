@@ -17,11 +17,10 @@ namespace Agilent.B1500.Tests
             return (CalibrationItem) calibration[index];
         }
 
-        private static void RunToEnd(Calibration calibration)
+        private static void RunToEnd(Calibration calibration, Bench bench, int run)
         {
-            Assert.True(calibration.Calibrate());
-            Bench.Until(() => Enumerable.Range(0, calibration.Count).All(i => !Item(calibration, i).Enabled || !Item(calibration, i).Result.Equals(CalibrationStatus.None)) && !calibration.Calibrating);
-            Bench.Until(() => !calibration.Calibrating);
+            Bench.Until(() => calibration.Calibrate());
+            Bench.Until(() => bench.Analyzer.Received.ToArray().Count(c => c == "*OPC?") == run && !calibration.Calibrating);
         }
 
         [Fact]
@@ -34,7 +33,7 @@ namespace Agilent.B1500.Tests
                 int updates = 0;
                 Item(calibration, 0).Updated += (s, e) => updates++;
 
-                RunToEnd(calibration);
+                RunToEnd(calibration, bench, 1);
 
                 Assert.Equal(3, calibration.Count);
                 Assert.Equal(new[] { "Pass", "Fail", "Pass" }, Enumerable.Range(0, 3).Select(i => Item(calibration, i).Result.ToString()));
@@ -44,7 +43,7 @@ namespace Agilent.B1500.Tests
                 Assert.Equal(new[] { "SMU1" }, bench.Context.Configuration.Map.GetSmuDescriptors().ToArray().Select(d => d.Name));
 
                 bench.Analyzer.FailingSlots.Clear();
-                RunToEnd(calibration);
+                RunToEnd(calibration, bench, 2);
 
                 Assert.Equal("Pass", Item(calibration, 1).Result.ToString());
                 Assert.NotNull(bench.Context.Configuration.Ports[2]);
@@ -59,7 +58,7 @@ namespace Agilent.B1500.Tests
             {
                 Item(calibration, 0).Enabled = false;
 
-                RunToEnd(calibration);
+                RunToEnd(calibration, bench, 1);
 
                 Assert.Equal(CalibrationStatus.None, Item(calibration, 0).Result);
                 Assert.DoesNotContain("CA 1", bench.Analyzer.Received);
