@@ -84,7 +84,7 @@ namespace Agilent.B1500.Stubs
                     {
                         Execute(mnemonic, args.Select(a => double.Parse(a, CultureInfo.InvariantCulture)).ToArray());
                     }
-                    catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is KeyNotFoundException || e is ArgumentException)
+                    catch (Exception)
                     {
                         Error(100, "Undefined GPIB command.");
                     }
@@ -135,6 +135,7 @@ namespace Agilent.B1500.Stubs
                     break;
                 case "AB":
                     calibratingSlot = 0;
+                    replies.Clear();
                     break;
                 case "RCV":
                     Slot(p[0]);

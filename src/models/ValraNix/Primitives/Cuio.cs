@@ -109,10 +109,19 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
             }
             catch (TimeoutException)
             {
-                if ((bus.ReadStatusByte() & 32) != 0)
+                if ((ReadStatusByte() & 32) != 0)
                     RaiseErrorOccurred();
                 throw;
             }
+        }
+
+        /// <summary>
+        /// Serial poll: bit 32 is set while an error is queued.
+        /// </summary>
+        public byte ReadStatusByte()
+        {
+            AssertOnline();
+            return bus.ReadStatusByte();
         }
 
         public string[] ReadCsvAsStringArray(int timeout)

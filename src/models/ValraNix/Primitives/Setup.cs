@@ -54,6 +54,14 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
         public static void ThrowOnError(ISetupContext context, ErrorCode[] mask)
         {
             context.Cuio.ClearBuffer();
+            ThrowQueuedErrors(context, mask);
+        }
+
+        /// <summary>
+        /// Reads every queued error and throws the first whose code is not in <paramref name="mask"/>.
+        /// </summary>
+        protected static void ThrowQueuedErrors(ISetupContext context, ErrorCode[] mask)
+        {
             SetupException first = null;
             for (SystErrQR error = context.Cuio.ReadError(); error.Code != 0; error = context.Cuio.ReadError())
             {

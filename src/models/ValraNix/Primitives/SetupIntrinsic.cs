@@ -20,6 +20,14 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
             this.voltage = voltage;
         }
 
+        /// <summary>
+        /// The DV or DI command of this bias.
+        /// </summary>
+        internal DcOutput Output
+        {
+            get { return output; }
+        }
+
         public Smu Smu
         {
             get { return smu; }
