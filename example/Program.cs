@@ -83,6 +83,39 @@ namespace Agilent.B1500.Example
             Console.WriteLine("  on, after idle: SMU1 {0} {1}, SMU2 {2} {3}", analyzer[1].Mode, analyzer[1].Value, analyzer[2].Mode, analyzer[2].Value);
             StandbyChannelManager.Terminate();
             Console.WriteLine("  off:            SMU1 {0} {1}, SMU2 {2} {3}", analyzer[1].Mode, analyzer[1].Value, analyzer[2].Mode, analyzer[2].Value);
+        
+            Console.WriteLine("I/V sweep (SMU1 0 to 1 V in 5 points, SMU2 at 0.5 V, 1 kOhm each):");
+            IvSweepSetupFunction sweep = new IvSweepSetupFunction(context);
+            sweep.Sweep.Primary.Sweep.Unit = new SmuDescriptor("SMU1");
+            sweep.Sweep.Primary.Sweep.Stop = 1;
+            sweep.Sweep.Primary.Sweep.Points = 5;
+            SmuIvBiasSetup bias = new SmuIvBiasSetup(new SmuDescriptor("SMU2"));
+            bias.Bias.Source = 0.5;
+            sweep.Bias.Sequence.Add(bias);
+            sweep.SelectData(sweep.CollectData());
+            Print(sweep.GetData(), sweep.SetDataSinker, sweep.Invoke);
+
+            Console.WriteLine("I/V-t sampling (SMU1 at 1 V, 4 points at 10 ms):");
+            IvtSamplingSetupFunction sampling = new IvtSamplingSetupFunction(context);
+            sampling.Sampling.Points = 4;
+            sampling.Sampling.Interval = 0.01;
+            SmuIvBiasSetup source = new SmuIvBiasSetup(new SmuDescriptor("SMU1"));
+            source.Bias.Source = 1;
+            sampling.Bias.Sequence.Add(source);
+            sampling.SelectData(sampling.CollectData());
+            Print(sampling.GetData(), sampling.SetDataSinker, sampling.Invoke);
+        }
+
+        private static void Print(DatumDescriptorSet data, Action<DataSinkingMethod> setSinker, Func<bool> invoke)
+        {
+            Console.WriteLine("  " + string.Join("\t", Enumerable.Range(0, data.Count).Select(i => data[i].Name)));
+            setSinker(row =>
+            {
+                if (row != null)
+                    Console.WriteLine("  " + string.Join("\t", row.Select(v => v.Value.ToString("G4") + (v.Status == "N" ? "" : v.Status))));
+                return 0;
+            });
+            Console.WriteLine("  completed: {0}", invoke());
         }
     }
 }

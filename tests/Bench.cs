@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using Agilent.B1500.DataModels;
 using System.Threading;
 using Agilent.B1500.Instrumentation.Models.ValraNix.Primitives;
 using Agilent.B1500.Stubs;
@@ -22,6 +25,15 @@ namespace Agilent.B1500.Tests
         public AnalyzerStandIn Analyzer { get; }
 
         public SetupContext Context { get; }
+
+        /// <summary>
+        /// The values of datum <paramref name="name"/> of the measurement rows, in the order of <paramref name="data"/>.
+        /// </summary>
+        public static double[] Column(DatumDescriptorSet data, List<IQualifiedDouble[]> rows, string name)
+        {
+            int index = Enumerable.Range(0, data.Count).First(i => data[i].Name == name);
+            return rows.Where(r => r != null).Select(r => r[index].Value).ToArray();
+        }
 
         public static void Until(Func<bool> condition)
         {

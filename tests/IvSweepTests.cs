@@ -41,9 +41,7 @@ namespace Agilent.B1500.Tests
 
         private double[] Column(IvSweepSetupFunction function, string name)
         {
-            DatumDescriptorSet data = function.GetData();
-            int index = Enumerable.Range(0, data.Count).First(i => data[i].Name == name);
-            return rows.Where(r => r != null).Select(r => r[index].Value).ToArray();
+            return Bench.Column(function.GetData(), rows, name);
         }
 
         [Fact]

@@ -27,20 +27,17 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
     }
 
     /// <summary>
-    /// Reads values the setup knows itself, such as forced values or point indexes, for a number of rows
-    /// (negative: without end).
+    /// Reads a number of rows (negative: without end); <see cref="DataEnded"/> is set after the last.
     /// </summary>
-    internal class ForcedDataReader : IChannelDataReader
+    internal abstract class RowReader : IChannelDataReader
     {
         private readonly int rows;
-        private readonly Func<DatumDescriptor, int, double> value;
         private int row;
 
-        public ForcedDataReader(DatumDescriptorSet claimed, int rows, Func<DatumDescriptor, int, double> value)
+        protected RowReader(DatumDescriptorSet claimed, int rows)
         {
             DatumDscrs = claimed;
             this.rows = rows;
-            this.value = value;
         }
 
         public DatumDescriptorSet DatumDscrs { get; private set; }
@@ -54,8 +51,7 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
                 DataEnded = true;
                 return -1;
             }
-            for (int i = 0; i < DatumDscrs.Count; i++)
-                buffer[offset + i] = new QualifiedDouble(value(DatumDscrs[i], row));
+            Fill(timeout, buffer, offset, row);
             DataEnded = ++row == rows;
             return DatumDscrs.Count;
         }
@@ -78,36 +74,44 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
                 copy.Add(data[i]);
             return copy;
         }
+
+        protected abstract void Fill(int timeout, IQualifiedDouble[] buffer, int offset, int row);
+    }
+
+    /// <summary>
+    /// Reads values the setup knows itself, such as forced values or point indexes.
+    /// </summary>
+    internal class ForcedDataReader : RowReader
+    {
+        private readonly Func<DatumDescriptor, int, double> value;
+
+        public ForcedDataReader(DatumDescriptorSet claimed, int rows, Func<DatumDescriptor, int, double> value) : base(claimed, rows)
+        {
+            this.value = value;
+        }
+
+        protected override void Fill(int timeout, IQualifiedDouble[] buffer, int offset, int row)
+        {
+            for (int i = 0; i < DatumDscrs.Count; i++)
+                buffer[offset + i] = new QualifiedDouble(value(DatumDscrs[i], row));
+        }
     }
 
     /// <summary>
     /// Reads the measured data of each row from one message of the analyzer: headers such as
     /// <c>NAI</c> (status, channel A-J or Z for the time stamp, type) before each value.
     /// </summary>
-    internal class MonitorDataReader : IChannelDataReader
+    internal class MonitorDataReader : RowReader
     {
         private readonly Cuio cuio;
-        private readonly int rows;
-        private int row;
 
-        public MonitorDataReader(Cuio cuio, DatumDescriptorSet claimed, int rows)
+        public MonitorDataReader(Cuio cuio, DatumDescriptorSet claimed, int rows) : base(claimed, rows)
         {
             this.cuio = cuio;
-            DatumDscrs = claimed;
-            this.rows = rows;
         }
 
-        public DatumDescriptorSet DatumDscrs { get; private set; }
-
-        public bool DataEnded { get; private set; }
-
-        public int Read(int timeout, IQualifiedDouble[] buffer, int offset)
+        protected override void Fill(int timeout, IQualifiedDouble[] buffer, int offset, int row)
         {
-            if (rows >= 0 && row >= rows)
-            {
-                DataEnded = true;
-                return -1;
-            }
             string[] tokens = cuio.Read(timeout).Split(',');
             for (int i = 0; i < DatumDscrs.Count; i++)
             {
@@ -117,19 +121,6 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
                 buffer[offset + i] = token == null ? new QualifiedDouble(double.NaN)
                     : new QualifiedDouble(double.Parse(token.Substring(3), CultureInfo.InvariantCulture), token.Substring(0, 1));
             }
-            row++;
-            return DatumDscrs.Count;
-        }
-
-        public void ClearDataEnded()
-        {
-            row = 0;
-            DataEnded = false;
-        }
-
-        public DatumDescriptorSet CloneDatumDscrs()
-        {
-            return ForcedDataReader.Copy(DatumDscrs);
         }
     }
 }

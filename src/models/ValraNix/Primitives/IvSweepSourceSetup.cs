@@ -25,15 +25,14 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
         {
             base.Preset(context);
             Primary = new SweepSourcePrimary();
-            Secondary = new SweepSourceSecondary(this);
+            Secondary = new SweepSourceSecondary(new SmuSecondarySweepSetup(this));
         }
 
         public override object Clone()
         {
             IvSweepSourceSetup clone = (IvSweepSourceSetup) base.Clone();
             clone.Primary = Primary.Copy();
-            clone.Secondary = new SweepSourceSecondary(clone);
-            clone.Secondary.Sweep.CopyFrom(Secondary.Sweep);
+            clone.Secondary = new SweepSourceSecondary(Secondary.Sweep.CopyFor(clone));
             return clone;
         }
 
@@ -147,9 +146,9 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
     }
 
     /// <summary>
-    /// The primary sweep: unit, forced quantity, start, stop, points, compliance, and the pulse base when pulsed.
+    /// A swept unit: the forced quantity, start, stop, compliance, pulse base and output range.
     /// </summary>
-    public class PrimarySweep
+    public abstract class SmuSweep
     {
         public SmuDescriptor Unit { get; set; } = SmuDescriptor.CreateVirtual();
 
@@ -159,22 +158,28 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
 
         public double Stop { get; set; }
 
-        public int Points { get; set; } = 1;
-
         public double Compliance { get; set; } = 0.1;
 
         public double Base { get; set; }
+
+        /// <summary>
+        /// The output range; 0 (auto) until confined.
+        /// </summary>
+        public int Range { get; set; }
+    }
+
+    /// <summary>
+    /// The primary sweep over <see cref="Points"/> points, with its synchronous sweep.
+    /// </summary>
+    public class PrimarySweep : SmuSweep
+    {
+        public int Points { get; set; } = 1;
 
         public bool PrimaryPulsed { get; set; }
 
         public SynchronousSweep Synchronous { get; private set; } = new SynchronousSweep();
 
         public bool SynchronousPulsed { get; set; }
-
-        /// <summary>
-        /// The output range; 0 (auto) until confined.
-        /// </summary>
-        public int Range { get; set; }
 
         public void CollectData(DatumDescriptorSet data)
         {
@@ -217,9 +222,9 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
     /// </summary>
     public class SweepSourceSecondary
     {
-        internal SweepSourceSecondary(IvSweepSourceSetup owner)
+        internal SweepSourceSecondary(SmuSecondarySweepSetup sweep)
         {
-            Sweep = new SmuSecondarySweepSetup(owner);
+            Sweep = sweep;
         }
 
         public SmuSecondarySweepSetup Sweep { get; private set; }
@@ -228,9 +233,9 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
     /// <summary>
     /// The secondary sweep: a unit stepped from start to stop in <see cref="Count"/> steps, one primary sweep each.
     /// </summary>
-    public class SmuSecondarySweepSetup
+    public class SmuSecondarySweepSetup : SmuSweep
     {
-        private readonly IvSweepSourceSetup owner;
+        private IvSweepSourceSetup owner;
 
         internal SmuSecondarySweepSetup(IvSweepSourceSetup owner)
         {
@@ -239,23 +244,9 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
 
         public bool Enabled { get; set; }
 
-        public SmuDescriptor Unit { get; set; } = SmuDescriptor.CreateVirtual();
-
-        public PhysicalUnit Mode { get; set; } = PhysicalUnit.Voltage;
-
-        public double Start { get; set; }
-
-        public double Stop { get; set; }
-
         public int Count { get; set; } = 1;
 
-        public double Compliance { get; set; } = 0.1;
-
         public bool Pulsed { get; set; }
-
-        public double Base { get; set; }
-
-        public int Range { get; set; }
 
         /// <summary>
         /// The step the last <see cref="Step"/> set.
@@ -278,18 +269,11 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
             owner.Context.Cuio.Write(Pulsed ? new Command(mnemonic, channel, Range, Base, Value(step), Compliance) : new Command(mnemonic, channel, Range, Value(step), Compliance));
         }
 
-        internal void CopyFrom(SmuSecondarySweepSetup other)
+        internal SmuSecondarySweepSetup CopyFor(IvSweepSourceSetup owner)
         {
-            Enabled = other.Enabled;
-            Unit = other.Unit;
-            Mode = other.Mode;
-            Start = other.Start;
-            Stop = other.Stop;
-            Count = other.Count;
-            Compliance = other.Compliance;
-            Pulsed = other.Pulsed;
-            Base = other.Base;
-            Range = other.Range;
+            SmuSecondarySweepSetup copy = (SmuSecondarySweepSetup) MemberwiseClone();
+            copy.owner = owner;
+            return copy;
         }
     }
 }

@@ -23,7 +23,7 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
 
         public DatumDescriptorSet CloneDatumDscrs()
         {
-            return ForcedDataReader.Copy(DatumDscrs);
+            return RowReader.Copy(DatumDscrs);
         }
     }
 }
