@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using System.Threading.Tasks;
+using System.Threading;
 using Agilent.B1500.Instrumentation.Models.Spa.Functions;
 using Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.ValraNix.Functions;
@@ -132,12 +132,13 @@ namespace Agilent.B1500.Tests
             bench.Analyzer.CalibrationTime = TimeSpan.FromSeconds(30);
             Calibration calibration = new Calibration(bench.Context);
             RegularCalibration automation = calibration.Automation;
-            Task run = Task.Run(() => automation.Calibrate());
+            Thread run = new Thread(automation.Calibrate);
+            run.Start();
             Bench.Until(() => bench.Analyzer.Received.Contains("CA 1"));
 
             Assert.False(automation.Suspend());
             automation.Abort();
-            Assert.True(run.Wait(30000));
+            Assert.True(run.Join(30000));
 
             Assert.DoesNotContain("CA 2", bench.Analyzer.Received);
             Assert.True(automation.Suspend());

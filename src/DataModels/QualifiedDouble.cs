@@ -1,5 +1,3 @@
-using System.Globalization;
-
 namespace Agilent.B1500.DataModels
 {
     /// <summary>
@@ -20,10 +18,5 @@ namespace Agilent.B1500.DataModels
         public double Value { get; private set; }
 
         public string Status { get; private set; }
-
-        public override string ToString()
-        {
-            return Value.ToString(CultureInfo.InvariantCulture);
-        }
     }
 }

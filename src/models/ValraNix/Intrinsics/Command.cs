@@ -38,10 +38,5 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Intrinsics
                 return mnemonic + " " + string.Join(",", parameters.Select(p => Convert.ToString(p, CultureInfo.InvariantCulture)));
             }
         }
-
-        public override string ToString()
-        {
-            return Text;
-        }
     }
 }
