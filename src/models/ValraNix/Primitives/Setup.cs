@@ -10,8 +10,6 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
     /// </summary>
     public abstract class Setup
     {
-        private const int completionTimeout = 60000;
-
         protected Setup(ISetupContext context)
         {
             if (context == null)
