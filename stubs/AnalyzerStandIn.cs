@@ -19,6 +19,7 @@ namespace Agilent.B1500.Stubs
         private readonly Dictionary<int, Output> outputs = new Dictionary<int, Output>();
         private readonly Queue<string> errors = new Queue<string>();
         private readonly Queue<string> replies = new Queue<string>();
+        private readonly List<string> received = new List<string>();
         private DateTime busyUntil = DateTime.MinValue;
         private int calibratingSlot;
 
@@ -47,7 +48,14 @@ namespace Agilent.B1500.Stubs
         /// <summary>
         /// Every command received, in order.
         /// </summary>
-        public List<string> Received { get; } = new List<string>();
+        public string[] Received
+        {
+            get
+            {
+                lock (replies)
+                    return received.ToArray();
+            }
+        }
 
         /// <summary>
         /// The status of selector ports 1 to 4 (index 0 unused): 0 open, 1 SMU, 2 aux.
@@ -76,7 +84,7 @@ namespace Agilent.B1500.Stubs
                     throw new TimeoutException();
                 foreach (string command in message.Split(';'))
                 {
-                    Received.Add(command);
+                    received.Add(command);
                     int space = command.IndexOf(' ');
                     string mnemonic = space < 0 ? command : command.Substring(0, space);
                     string[] args = space < 0 ? new string[0] : command.Substring(space + 1).Split(',');

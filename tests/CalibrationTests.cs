@@ -20,7 +20,7 @@ namespace Agilent.B1500.Tests
         private static void RunToEnd(Calibration calibration, Bench bench, int run)
         {
             Bench.Until(() => calibration.Calibrate());
-            Bench.Until(() => bench.Analyzer.Received.ToArray().Count(c => c == "*OPC?") == run && !calibration.Calibrating);
+            Bench.Until(() => bench.Analyzer.Received.Count(c => c == "*OPC?") == run && !calibration.Calibrating);
         }
 
         [Fact]

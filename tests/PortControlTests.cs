@@ -1,3 +1,4 @@
+using System.Linq;
 using Agilent.B1500.Instrumentation.Models.ValraNix.Functions;
 using Agilent.B1500.Instrumentation.Models.ValraNix.Intrinsics;
 using Agilent.B1500.Instrumentation.Models.ValraNix.Primitives;
@@ -16,11 +17,11 @@ namespace Agilent.B1500.Tests
             context.Cuio.Write(new Command("DI", 2, 0, 1E-3, 2));
             context.Retention.Add(context.Configuration.Ports[1]);
             context.Retention.Add(context.Configuration.Ports[2]);
-            bench.Analyzer.Received.Clear();
+            int sent = bench.Analyzer.Received.Length;
 
             new PortControl(context).Idle();
 
-            Assert.Equal(new[] { "CL 2", "CL 1", "DZ 1", "DZ 2", "DZ 301", "DZ 302", "*OPC?" }, bench.Analyzer.Received.GetRange(0, 7));
+            Assert.Equal(new[] { "CL 2", "CL 1", "DZ 1", "DZ 2", "DZ 301", "DZ 302", "*OPC?" }, bench.Analyzer.Received.Skip(sent).Take(7));
             Assert.Equal(0, context.Retention.Count);
             Assert.Equal(('V', 0.0), (bench.Analyzer[2].Mode, bench.Analyzer[2].Value));
         }

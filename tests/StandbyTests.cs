@@ -128,7 +128,7 @@ namespace Agilent.B1500.Tests
                 bench.Analyzer.CalibrationTime = TimeSpan.FromSeconds(30);
                 calibration.Automation.Resume();
                 calibration.Calibrate();
-                Bench.Until(() => calibration.Calibrating);
+                Bench.Until(() => bench.Analyzer.Received.Contains("CA 1"));
                 Assert.Throws<CalibratingException>(() => control.StandbyOn());
                 calibration.Abort();
                 Bench.Until(() => !calibration.Calibrating);
