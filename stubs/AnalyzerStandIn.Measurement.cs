@@ -1,3 +1,4 @@
+// Part of the B1500 mainframe stand-in (a device, not rebuilt; see AnalyzerStandIn.cs): its measurements.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
