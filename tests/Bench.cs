@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Agilent.B1500.DataModels;
+using Agilent.B1500.Instrumentation.Models.ValraNix.Functions;
 using System.Threading;
 using Agilent.B1500.Instrumentation.Models.ValraNix.Primitives;
 using Agilent.B1500.Stubs;
@@ -25,6 +26,19 @@ namespace Agilent.B1500.Tests
         public AnalyzerStandIn Analyzer { get; }
 
         public SetupContext Context { get; }
+
+        /// <summary>
+        /// Records the rows <paramref name="function"/> sinks (null last); the sink answers <paramref name="sink"/> of the row count.
+        /// </summary>
+        public static T Record<T>(T function, List<IQualifiedDouble[]> rows, Func<T, int, int> sink) where T : MeasurementFunction
+        {
+            function.SetDataSinker(buffer =>
+            {
+                rows.Add(buffer == null ? null : (IQualifiedDouble[]) buffer.Clone());
+                return sink == null ? 0 : sink(function, rows.Count);
+            });
+            return function;
+        }
 
         /// <summary>
         /// The values of datum <paramref name="name"/> of the measurement rows, in the order of <paramref name="data"/>.

@@ -19,7 +19,7 @@ namespace Agilent.B1500.Tests
         /// <summary>
         /// SMU1 swept in V from 0 to 1 V in 5 points, SMU2 biased at 0.5 V.
         /// </summary>
-        private IvSweepSetupFunction Sweep(Func<int, bool> abortAfter = null)
+        private IvSweepSetupFunction Sweep(Func<IvSweepSetupFunction, int, int> sink = null)
         {
             IvSweepSetupFunction function = new IvSweepSetupFunction(bench.Context);
             PrimarySweep sweep = function.Sweep.Primary.Sweep;
@@ -29,14 +29,7 @@ namespace Agilent.B1500.Tests
             SmuIvBiasSetup bias = new SmuIvBiasSetup(new SmuDescriptor("SMU2"));
             bias.Bias.Source = 0.5;
             function.Bias.Sequence.Add(bias);
-            function.SetDataSinker(buffer =>
-            {
-                rows.Add(buffer == null ? null : (IQualifiedDouble[]) buffer.Clone());
-                if (abortAfter != null && abortAfter(rows.Count))
-                    function.Abort();
-                return 0;
-            });
-            return function;
+            return Bench.Record(function, rows, sink);
         }
 
         private double[] Column(IvSweepSetupFunction function, string name)
@@ -132,7 +125,7 @@ namespace Agilent.B1500.Tests
         [Fact]
         public void AbortFromTheSinkStopsTheSweep()
         {
-            IvSweepSetupFunction function = Sweep(count => count == 2);
+            IvSweepSetupFunction function = Sweep((sweep, count) => { if (count == 2) sweep.Abort(); return 0; });
             Assert.False(function.Invoke());
             Assert.Equal(3, rows.Count);
             Assert.Contains("AB", bench.Analyzer.Received);

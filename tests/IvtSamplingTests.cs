@@ -30,12 +30,7 @@ namespace Agilent.B1500.Tests
                 bias.Bias.Compliance = 0.01;
                 function.Bias.Sequence.Add(bias);
             }
-            function.SetDataSinker(buffer =>
-            {
-                rows.Add(buffer == null ? null : (IQualifiedDouble[]) buffer.Clone());
-                return sink == null ? 0 : sink(function, rows.Count);
-            });
-            return function;
+            return Bench.Record(function, rows, sink);
         }
 
         private double[] Column(IvtSamplingSetupFunction function, string name)

@@ -23,7 +23,6 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
             string modules = string.Empty;
             try
             {
-                cuio.AssertOnline();
                 modules = cuio.Query("UNT?");
             }
             catch (Spa.Primitives.ServiceInterface.OfflineOperationException)
