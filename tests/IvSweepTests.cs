@@ -76,6 +76,29 @@ namespace Agilent.B1500.Tests
         }
 
         [Fact]
+        public void EachInvokeReadsEveryRowInStepAfterAnAbortOrAChangeOfPoints()
+        {
+            bool abort = false;
+            IvSweepSetupFunction function = Sweep((sweep, count) => { if (abort && count == 3) sweep.Abort(); return 0; });
+            function.SelectData(function.CollectData());
+            Assert.True(function.Invoke());
+            rows.Clear();
+            abort = true;
+            Assert.False(function.Invoke());
+            abort = false;
+
+            foreach (int points in new[] { 5, 9, 3 })
+            {
+                rows.Clear();
+                function.Sweep.Primary.Sweep.Points = points;
+                Assert.True(function.Invoke());
+                Assert.Equal(points + 1, rows.Count);
+                Assert.Equal(Enumerable.Range(0, points).Select(i => i / (points - 1.0)), Column(function, "V1"));
+                Assert.Equal(Column(function, "V1").Select(v => v / 1000), Column(function, "I1"));
+            }
+        }
+
+        [Fact]
         public void ComplianceHoldsTheCurrentAndACurrentSweepGivesVoltages()
         {
             IvSweepSetupFunction function = Sweep();

@@ -58,6 +58,21 @@ namespace Agilent.B1500.Tests
         }
 
         [Fact]
+        public void ASecondInvokeWithOtherPointsGivesEachOfItsRows()
+        {
+            IvtSamplingSetupFunction function = Sampling();
+            function.SelectData(function.CollectData());
+            foreach (int points in new[] { 4, 6, 2 })
+            {
+                rows.Clear();
+                function.Sampling.Points = points;
+                Assert.True(function.Invoke());
+                Assert.Equal(Enumerable.Range(0, points).Select(i => (double) i), Column(function, "@INDEX"));
+                Assert.Equal(points, Column(function, "I1").Count(i => i == 1E-3));
+            }
+        }
+
+        [Fact]
         public void WithNoSelectionTheFirstBiasChannelIsMeasured()
         {
             IvtSamplingSetupFunction function = Sampling();

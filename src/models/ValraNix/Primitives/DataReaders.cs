@@ -31,7 +31,7 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
     /// </summary>
     internal abstract class RowReader : IChannelDataReader
     {
-        private readonly int rows;
+        private int rows;
         private int row;
 
         protected RowReader(DatumDescriptorSet claimed, int rows)
@@ -60,6 +60,15 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
         {
             row = 0;
             DataEnded = false;
+        }
+
+        /// <summary>
+        /// Starts the rows again for a new run of <paramref name="rows"/> rows.
+        /// </summary>
+        public void Restart(int rows)
+        {
+            this.rows = rows;
+            ClearDataEnded();
         }
 
         public DatumDescriptorSet CloneDatumDscrs()

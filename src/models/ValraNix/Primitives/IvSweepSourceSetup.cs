@@ -12,6 +12,8 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
     /// </summary>
     public class IvSweepSourceSetup : MeasurementSetup, IIvSweepSourceSetup
     {
+        private RowReader reader;
+
         public IvSweepSourceSetup(ISetupContext context) : base(context)
         {
             Preset(context);
@@ -39,6 +41,7 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
         public override void SetUp()
         {
             PrimarySweep sweep = Primary.Sweep;
+            reader?.Restart(sweep.Points);
             string mnemonic = (sweep.PrimaryPulsed ? "PW" : "W") + (sweep.Mode == PhysicalUnit.Voltage ? "V" : "I");
             Context.Cuio.Write(sweep.PrimaryPulsed
                 ? new Command(mnemonic, ChannelOf(sweep.Unit), 1, sweep.Range, sweep.Base, sweep.Start, sweep.Stop, sweep.Points, sweep.Compliance)
@@ -95,14 +98,14 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
 
         /// <summary>
         /// Claims the forced data of the selection; its reader gives the swept values point by point,
-        /// and ends after the last point.
+        /// and ends after the last point of each run that <see cref="SetUp"/> sends.
         /// </summary>
         public IChannelDataReader SelectData(DatumDescriptorSet selection)
         {
             DatumDescriptorSet offered = new DatumDescriptorSet();
             CollectData(offered);
             PrimarySweep sweep = Primary.Sweep;
-            return new ForcedDataReader(Claim(selection, offered), sweep.Points, (datum, point) =>
+            return reader = new ForcedDataReader(Claim(selection, offered), sweep.Points, (datum, point) =>
                 datum.Channel == ChannelOf(sweep.Unit) ? Value(sweep.Start, sweep.Stop, sweep.Points, point)
                 : datum.Channel == ChannelOf(sweep.Synchronous.Unit) && sweep.Synchronous.Enabled ? Value(sweep.Synchronous.Start, sweep.Synchronous.Stop, sweep.Points, point)
                 : Secondary.Sweep.Value(Secondary.Sweep.Current));

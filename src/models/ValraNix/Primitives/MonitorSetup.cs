@@ -13,6 +13,7 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
         public const string TimeStampName = "@TIME";
 
         private DatumDescriptorSet claimed;
+        private RowReader reader;
 
         protected MonitorSetup(ISetupContext context) : base(context)
         {
@@ -53,11 +54,15 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
                 if ((measured || TimeStamp && datum.Unit == PhysicalUnit.Time) && claimed.IndexOf(datum) < 0)
                     claimed.Add(datum);
             }
-            return new MonitorDataReader(Context.Cuio, claimed, Rows);
+            return reader = new MonitorDataReader(Context.Cuio, claimed, Rows);
         }
 
+        /// <summary>
+        /// Sends the measurement's channels and starts the reader's rows again.
+        /// </summary>
         public override void SetUp()
         {
+            reader?.Restart(Rows);
             DatumDescriptor[] measured = Enumerable.Range(0, claimed.Count).Select(i => claimed[i]).Where(d => d.Unit != PhysicalUnit.Time).ToArray();
             Context.Cuio.Write(new Command("FMT", 1));
             Context.Cuio.Write(new Command("TSC", TimeStamp ? 1 : 0));

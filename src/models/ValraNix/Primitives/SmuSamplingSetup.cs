@@ -13,6 +13,7 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
         public const string IndexName = "@INDEX";
 
         private MultiChannelBiasSetup bias;
+        private RowReader reader;
 
         public SmuSamplingSetup(ISetupContext context) : base(context)
         {
@@ -46,6 +47,7 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
 
         public override void SetUp()
         {
+            reader?.Restart(Points);
             Context.Cuio.Write(new Command("MCC"));
             Context.Cuio.Write(new Command("MT", Hold, Interval, Points));
             foreach (SmuIvBiasSetup setup in bias.Sequence)
@@ -64,13 +66,13 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
         }
 
         /// <summary>
-        /// Claims @INDEX of the selection; its reader counts the points.
+        /// Claims @INDEX of the selection; its reader counts the points of each run that <see cref="SetUp"/> sends.
         /// </summary>
         public IChannelDataReader SelectData(DatumDescriptorSet selection)
         {
             DatumDescriptorSet offered = new DatumDescriptorSet();
             CollectData(offered);
-            return new ForcedDataReader(Claim(selection, offered), Points, (datum, point) => point);
+            return reader = new ForcedDataReader(Claim(selection, offered), Points, (datum, point) => point);
         }
     }
 
