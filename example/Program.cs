@@ -13,7 +13,7 @@ using Agilent.B1500.Stubs;
 namespace Agilent.B1500.Example
 {
     /// <summary>
-    /// Does the host's part: joins the analyzer stand-in to a context and runs each job once.
+    /// Does the host's part: joins the analyzer stand-in to a context and runs each job once, except the automatic calibration.
     /// </summary>
     public static class Program
     {

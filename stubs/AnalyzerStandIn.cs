@@ -1,5 +1,7 @@
 // A stand-in of the Agilent B1500 mainframe, the device this library drives: not the analyzer rebuilt,
-// but a plain simulation behind the bus interface that answers the FLEX subset of ../shared/design.md.
+// but a plain simulation behind the bus interface. It answers the FLEX commands this library sends: the
+// queries UNT?, ERRX? and *OPC?, BC, AB, RCV, CA, CN, CL, DZ, DV, DI, ERSSP, and the measurement commands
+// of AnalyzerStandIn.Measurement.cs; any other command, or a wrong argument, queues error 100.
 // Every reply is computed from what it was sent: each SMU drives a resistor to ground.
 using System;
 using System.Collections.Generic;

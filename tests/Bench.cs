@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Agilent.B1500.DataModels;
 using Agilent.B1500.Instrumentation.Models.ValraNix.Functions;
 using System.Threading;
 using Agilent.B1500.Instrumentation.Models.ValraNix.Primitives;
+using Agilent.B1500.Library;
 using Agilent.B1500.Stubs;
 using Xunit;
 
@@ -52,6 +54,23 @@ namespace Agilent.B1500.Tests
         public static void Until(Func<bool> condition)
         {
             Assert.True(SpinWait.SpinUntil(condition, 30000), "timed out");
+        }
+    }
+
+    /// <summary>
+    /// Gives each test a folder of its own for the saved modules, and removes it after.
+    /// </summary>
+    public abstract class ModuleFolderTest : IDisposable
+    {
+        protected ModuleFolderTest()
+        {
+            FunctionModule.Folder = Path.Combine(Path.GetTempPath(), "b1500-tests-" + Guid.NewGuid().ToString("N"));
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(FunctionModule.Folder))
+                Directory.Delete(FunctionModule.Folder, true);
         }
     }
 }

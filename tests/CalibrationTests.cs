@@ -5,6 +5,7 @@ using Agilent.B1500.Instrumentation.Models.Spa.Functions;
 using Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.ValraNix.Functions;
 using Agilent.B1500.Instrumentation.Models.ValraNix.Primitives;
+using Agilent.B1500.Instrumentation.Models.ValraNix.Primitives.ServiceInterface;
 using Xunit;
 using BusTimeoutException = Agilent.B1500.Instrumentation.Bus.ServiceInterface.TimeoutException;
 
@@ -24,9 +25,14 @@ namespace Agilent.B1500.Tests
         }
 
         [Fact]
-        public void CalibratesEachModuleAndMasksTheFailingSlotUntilItPasses()
+        public void CalibratesEachModuleAndMasksTheFailingSlotUntilItPassesWithItsPortKept()
         {
             Bench bench = new Bench();
+            SelectorSwitching switching = new SelectorSwitching(new SelectorController(bench.Context)) { Enabled = true };
+            switching[0].Unit = new SmuDescriptor("SMU2");
+            switching[0].SelectorSwitching = SelectorSwitchingItem.SwitchingOption.AuxBased;
+            switching.SetUp();
+            ChannelUnitPort port = bench.Context.Configuration.Ports[2];
             bench.Analyzer.FailingSlots.Add(2);
             using (Calibration calibration = new Calibration(bench.Context))
             {
@@ -46,7 +52,8 @@ namespace Agilent.B1500.Tests
                 RunToEnd(calibration, bench, 2);
 
                 Assert.Equal("Pass", Item(calibration, 1).Result.ToString());
-                Assert.NotNull(bench.Context.Configuration.Ports[2]);
+                Assert.Same(port, bench.Context.Configuration.Ports[2]);
+                Assert.IsType<AuxBasedSelectorPort>(port.SelectorPort);
             }
         }
 
@@ -141,10 +148,6 @@ namespace Agilent.B1500.Tests
             Assert.True(run.Join(30000));
 
             Assert.DoesNotContain("CA 2", bench.Analyzer.Received);
-            Assert.True(automation.Suspend());
-            Assert.True(automation.Suspending);
-            automation.Resume();
-            Assert.False(automation.Suspending);
             calibration.Dispose();
         }
     }

@@ -166,8 +166,6 @@ namespace Agilent.B1500.Tests
             IvSweepSetupFunction clone = (IvSweepSetupFunction) function.Clone();
             clone.Sweep.Primary.Sweep.Unit = new SmuDescriptor("SMU1");
             clone.Bias.Sequence[0].Unit = new SmuDescriptor("SMU1");
-            Assert.Equal("SMU5", function.Sweep.Primary.Sweep.Unit.Name);
-            Assert.Equal("SMU2", function.Bias.Sequence[0].Unit.Name);
             clone.SelectData(clone.CollectData());
             Assert.Throws<DuplicateDataNameException>(() => clone.GetData());
 

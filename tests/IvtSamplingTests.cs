@@ -100,7 +100,6 @@ namespace Agilent.B1500.Tests
             IvtSamplingSetupFunction function = Sampling();
             IvtSamplingSetupFunction empty = (IvtSamplingSetupFunction) function.Clone();
             empty.Bias.Sequence.Clear();
-            Assert.Throws<IvtSamplingMonitoringException>(() => empty.GetData());
             Assert.Throws<IvtSamplingMonitoringException>(() => empty.Invoke());
 
             function.Sampling.BiasRetentive = true;

@@ -1,23 +1,19 @@
-using System;
-using System.IO;
 using Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.Spa.Functions;
 using Agilent.B1500.Instrumentation.Models.ValraNix.Functions;
 using Agilent.B1500.Instrumentation.Models.ValraNix.Primitives;
 using Agilent.B1500.Instrumentation.Models.ValraNix.Primitives.ServiceInterface;
-using Agilent.B1500.Library;
 using Xunit;
 
 namespace Agilent.B1500.Tests
 {
-    public class SelectorPresetTests
+    public class SelectorPresetTests : ModuleFolderTest
     {
         // The manager keeps its switching on the context it first ran on, as the host keeps one.
         private static readonly Bench bench = new Bench();
 
         public SelectorPresetTests()
         {
-            FunctionModule.Folder = Path.Combine(Path.GetTempPath(), "b1500-tests-" + Guid.NewGuid().ToString("N"));
             Setup.GlobalContext = bench.Context;
             SelectorPresetManager.Reset();
             SelectorPresetManager.Sync();
@@ -65,13 +61,18 @@ namespace Agilent.B1500.Tests
         [Fact]
         public void AnUnparsableUnitLeavesTheChannelVoidAndTerminateOpensAll()
         {
-            SelectorPresetManager.SelectorSwitching.Enabled = true;
-            SelectorPresetManager.RestoreSelectorPreset();
-            Assert.IsType<VoidResourceDescriptor>(SelectorPresetManager.SelectorSwitching[0].Unit);
-            Assert.Equal(new[] { 0, 0, 0, 0, 0 }, bench.Analyzer.SelectorPorts);
+            new SelectorPreset
+            {
+                Enabled = true,
+                ItemsIO = new[] { new SelectorPresetItem { Channel = 1, Unit = "PGU301" }, new SelectorPresetItem { Channel = 2, Unit = "SMU2" } },
+            }.Save();
+            SelectorPresetManager.Reset();
+            SelectorPresetManager.Sync();
 
-            SaveSmu1FixedSmu2AuxBased();
             SelectorPresetManager.RestoreSelectorPreset();
+
+            Assert.IsType<VoidResourceDescriptor>(SelectorPresetManager.SelectorSwitching[0].Unit);
+            Assert.Equal(new[] { 0, 0, 1, 0, 0 }, bench.Analyzer.SelectorPorts);
             SelectorPresetManager.SelectorSwitching.Terminate();
             Assert.Equal(new[] { 0, 0, 0, 0, 0 }, bench.Analyzer.SelectorPorts);
             Assert.Null(bench.Context.Configuration.Ports[2].SelectorPort);

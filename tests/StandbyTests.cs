@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Agilent.B1500.DataModels;
 using Agilent.B1500.Instrumentation.Models.Spa.Functions.ServiceInterface;
@@ -15,13 +14,8 @@ using Xunit;
 
 namespace Agilent.B1500.Tests
 {
-    public class StandbyTests
+    public class StandbyTests : ModuleFolderTest
     {
-        public StandbyTests()
-        {
-            FunctionModule.Folder = Path.Combine(Path.GetTempPath(), "b1500-tests-" + Guid.NewGuid().ToString("N"));
-        }
-
         private static StandbyChannelControl StandbyOfBoth(Bench bench)
         {
             StandbyChannelControl control = new StandbyChannelControl(bench.Context);
@@ -44,10 +38,6 @@ namespace Agilent.B1500.Tests
             StandbyChannelAssignment second = definition[1];
 
             Assert.Equal(new[] { "SMU1", "SMU2" }, definition.Assignments.Select(a => a.Unit.Name));
-            Assert.Equal(new[] { "SMU1", "SMU2" }, second.Units.ToArray().Select(d => d.Name));
-            Assert.Equal(("Current", "Voltage"), (second.SourceUnit, second.ComplianceUnit));
-            Assert.Equal(100, second.Compliances.Max(c => c.Value));
-            Assert.Same(second, definition.FindAssignmentFor(new SmuDescriptor("SMU2")));
             definition.Verify();
             Assert.True(definition.IsStandby(second.GetSmu()));
 

@@ -31,8 +31,8 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Functions
             get { return period; }
             set
             {
+                Restart(value);
                 period = value;
-                Restart();
             }
         }
 
@@ -42,7 +42,7 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Functions
             set
             {
                 enabled = value;
-                Restart();
+                Restart(period);
             }
         }
 
@@ -96,7 +96,7 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Functions
             finally
             {
                 calibrating = false;
-                Restart();
+                Restart(period);
             }
         }
 
@@ -112,7 +112,8 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Functions
             timer.Dispose();
         }
 
-        private void Restart()
+        /// <exception cref="ArgumentOutOfRangeException">The timer refuses <paramref name="period"/>.</exception>
+        private void Restart(TimeSpan period)
         {
             try
             {

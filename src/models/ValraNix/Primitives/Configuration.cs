@@ -13,6 +13,7 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
     {
         private readonly ChannelUnit[] units;
         private readonly List<Slot> masked = new List<Slot>();
+        private readonly Dictionary<int, ChannelUnitPort> maskedPorts = new Dictionary<int, ChannelUnitPort>();
 
         /// <param name="modules">The reply to UNT?: <c>model,revision</c> for slots 1 to 10, <c>0,0</c> for an empty slot.</param>
         public Configuration(string modules)
@@ -69,21 +70,25 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
         }
 
         /// <summary>
-        /// Leaves the units of <paramref name="slot"/> out of <see cref="Map"/> and <see cref="Ports"/>.
+        /// Leaves the units of <paramref name="slot"/> out of <see cref="Map"/> and <see cref="Ports"/>, keeping their ports.
         /// </summary>
         public void Mask(Slot slot)
         {
             lock (masked)
             {
-                if (!masked.Contains(slot))
-                    masked.Add(slot);
-                foreach (ChannelUnit unit in units.Where(u => u.Slot.Equals(slot)))
+                if (masked.Contains(slot))
+                    return;
+                masked.Add(slot);
+                foreach (ChannelUnit unit in units.Skip(1).Where(u => u.Slot.Equals(slot)))
+                {
+                    maskedPorts[unit.Channel] = Ports[unit.Channel];
                     Ports[unit.Channel] = null;
+                }
             }
         }
 
         /// <summary>
-        /// Takes the units of <paramref name="slot"/> back into <see cref="Map"/> and <see cref="Ports"/>.
+        /// Takes the units of <paramref name="slot"/> back into <see cref="Map"/> and <see cref="Ports"/>, with the ports they had.
         /// </summary>
         public void Unmask(Slot slot)
         {
@@ -92,7 +97,10 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
                 if (!masked.Remove(slot))
                     return;
                 foreach (ChannelUnit unit in units.Skip(1).Where(u => u.Slot.Equals(slot)))
-                    Ports[unit.Channel] = new ChannelUnitPort(unit);
+                {
+                    Ports[unit.Channel] = maskedPorts[unit.Channel];
+                    maskedPorts.Remove(unit.Channel);
+                }
             }
         }
     }
