@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Agilent.B1500.DataModels;
+using Agilent.B1500.Instrumentation.Bus.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.ValraNix.Functions;
 using System.Threading;
 using Agilent.B1500.Instrumentation.Models.ValraNix.Primitives;
@@ -13,21 +14,42 @@ using Xunit;
 namespace Agilent.B1500.Tests
 {
     /// <summary>
-    /// A stand-in and a context on it, as the host joins them.
+    /// A stand-in and a context on it, as the host joins them; the bus between them reports each message.
     /// </summary>
-    public class Bench
+    public class Bench : IBus
     {
         public const string Modules = "B1511B,0;B1517A,0;B1525A,0";
 
         public Bench(string modules = Modules)
         {
             Analyzer = new AnalyzerStandIn(modules);
-            Context = new SetupContext(new Cuio(Analyzer));
+            Context = new SetupContext(new Cuio(this));
         }
 
         public AnalyzerStandIn Analyzer { get; }
 
         public SetupContext Context { get; }
+
+        /// <summary>
+        /// Called with each message once the stand-in has taken it.
+        /// </summary>
+        public Action<string> Written { get; set; } = message => { };
+
+        public void Write(string message)
+        {
+            Analyzer.Write(message);
+            Written(message);
+        }
+
+        public string Read(int timeout)
+        {
+            return Analyzer.Read(timeout);
+        }
+
+        public byte ReadStatusByte()
+        {
+            return Analyzer.ReadStatusByte();
+        }
 
         /// <summary>
         /// Records the rows <paramref name="function"/> sinks (null last); the sink answers <paramref name="sink"/> of the row count.

@@ -56,7 +56,7 @@ namespace Agilent.B1500.Tests
         }
 
         [Fact]
-        public void SecondarySweepRepeatsThePrimaryForEachStep()
+        public void SecondarySweepRepeatsThePrimaryForEachStepUntilAborted()
         {
             IvSweepSetupFunction function = Sweep();
             function.Bias.Sequence.Clear();
@@ -73,6 +73,22 @@ namespace Agilent.B1500.Tests
             Assert.Equal(16, rows.Count);
             Assert.Equal(new[] { 0, 0.5, 1 }, Column(function, "V2").Where((v, i) => i % 5 == 0));
             Assert.Equal(Column(function, "V2").Select(v => v / 1000), Column(function, "I2"));
+
+            int triggers = 0;
+            bench.Written = message => { if (message.Contains("XE") && ++triggers == 2) function.Abort(); };
+            Assert.False(function.Invoke());
+            Assert.Equal(2, triggers);
+        }
+
+        [Fact]
+        public void EditingACloneLeavesTheSpguOutputsOfTheOriginal()
+        {
+            IvSweepSetupFunction function = Sweep();
+            function.Spgu.Outputs.Add(new SpguOutput { Channel = 301, Peak = 1 });
+            ((IvSweepSetupFunction) function.Clone()).Spgu.Outputs[0].Peak = 2;
+            function.SelectData(function.CollectData());
+            function.Invoke();
+            Assert.Contains("SPV 301,1,0,1", bench.Analyzer.Received);
         }
 
         [Fact]

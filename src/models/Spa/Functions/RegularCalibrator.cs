@@ -74,12 +74,14 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Functions
         }
 
         /// <summary>
-        /// Calibrates the enabled items in turn until aborted, then starts the period again.
+        /// Calibrates the enabled items in turn until aborted, then starts the period again; not while suspended.
         /// </summary>
         public void Calibrate()
         {
             lock (sync)
             {
+                if (Suspending)
+                    return;
                 calibrating = true;
                 aborting = false;
             }
@@ -109,7 +111,12 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Functions
 
         public void Dispose()
         {
-            timer.Dispose();
+            lock (sync)
+            {
+                enabled = false;
+                timer.Dispose();
+                Alarmed.Dispose();
+            }
         }
 
         /// <exception cref="ArgumentOutOfRangeException">The timer refuses <paramref name="period"/>.</exception>
@@ -126,9 +133,12 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Functions
 
         private void OnTimer(object state)
         {
-            if (!enabled || Suspending || calibrating)
-                return;
-            Alarmed.Set();
+            lock (sync)
+            {
+                if (!enabled || Suspending || calibrating)
+                    return;
+                Alarmed.Set();
+            }
             callback(this);
         }
     }

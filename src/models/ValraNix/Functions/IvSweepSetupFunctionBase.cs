@@ -504,7 +504,6 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Functions
 						{
 							if (Aborting)
 							{
-								stepCompleted = true;
 								break;
 							}
 							if (monitorDataReader.Read (feedTimeout, buffer, headMonitorData) < 0)

@@ -35,6 +35,7 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
             IvSweepSourceSetup clone = (IvSweepSourceSetup) base.Clone();
             clone.Primary = Primary.Copy();
             clone.Secondary = new SweepSourceSecondary(Secondary.Sweep.CopyFor(clone));
+            clone.reader = null;
             return clone;
         }
 

@@ -37,6 +37,13 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
             claimed = new DatumDescriptorSet();
         }
 
+        public override object Clone()
+        {
+            MonitorSetup clone = (MonitorSetup) base.Clone();
+            clone.reader = null;
+            return clone;
+        }
+
         public void CollectTimeStampData(DatumDescriptorSet data)
         {
             DatumDescriptor time = new DatumDescriptor(TimeStampName, 0, PhysicalUnit.Time, false);

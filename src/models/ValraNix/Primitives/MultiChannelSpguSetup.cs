@@ -29,7 +29,7 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
         public override object Clone()
         {
             MultiChannelSpguSetup clone = (MultiChannelSpguSetup) base.Clone();
-            clone.Outputs = Outputs.ToList();
+            clone.Outputs = Outputs.Select(output => new SpguOutput { Channel = output.Channel, Base = output.Base, Peak = output.Peak }).ToList();
             return clone;
         }
 

@@ -40,6 +40,13 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
             BiasRetentive = false;
         }
 
+        public override object Clone()
+        {
+            SmuSamplingSetup clone = (SmuSamplingSetup) base.Clone();
+            clone.reader = null;
+            return clone;
+        }
+
         public void Associate(MultiChannelBiasSetup bias)
         {
             this.bias = bias;

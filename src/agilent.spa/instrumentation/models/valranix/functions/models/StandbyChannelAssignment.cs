@@ -66,6 +66,8 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Functions
                     this.vBiasIntrinsic = CreateDefaultVBias();
                 else
                     this.vBiasIntrinsic = new Prim.SmuVStepBiasIntrinsic(value);
+                this.vBiasIntrinsic.Smu = this.smu;
+                this.ClearEffective();
             }
         }
         
@@ -84,6 +86,8 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Functions
                     this.iBiasIntrinsic = CreateDefaultIBias();
                 else 
                     this.iBiasIntrinsic = new Prim.SmuIStepBiasIntrinsic(value);
+                this.iBiasIntrinsic.Smu = this.smu;
+                this.ClearEffective();
             }
         }
         
