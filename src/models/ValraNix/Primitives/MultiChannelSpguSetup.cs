@@ -29,7 +29,7 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
         public override object Clone()
         {
             MultiChannelSpguSetup clone = (MultiChannelSpguSetup) base.Clone();
-            clone.Outputs = Outputs.Select(output => new SpguOutput { Channel = output.Channel, Base = output.Base, Peak = output.Peak }).ToList();
+            clone.Outputs = Outputs.Select(output => (SpguOutput) output.MemberwiseCopy()).ToList();
             return clone;
         }
 
@@ -60,5 +60,10 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Primitives
         public double Base { get; set; }
 
         public double Peak { get; set; }
+
+        internal object MemberwiseCopy()
+        {
+            return MemberwiseClone();
+        }
     }
 }
