@@ -52,13 +52,13 @@ public class CalibrationItem : Primitives.Setup, Spa.Functions.ServiceInterface.
     System.Collections.ArrayList arrayList = new System.Collections.ArrayList();
     foreach (Intrinsics.ModuleSlot slot in Intrinsics.ModuleSlot.Enumerate())
     {
-      if (!slot.Equals((object) Intrinsics.ModuleSlot.Slot0))
+      if (!slot.Equals(Intrinsics.ModuleSlot.Slot0))
       {
         Generic.IResourceDescriptorSet descriptorsFromSlot = CalibrationItem.GetResourceDescriptorsFromSlot(context, slot);
-        if (((DataModels.IDescriptorSet) descriptorsFromSlot).Count == 1)
+        if (descriptorsFromSlot.Count == 1)
           arrayList.Add(new CalibrationItem(context, descriptorsFromSlot[0]));
-        else if (((DataModels.IDescriptorSet) descriptorsFromSlot).Count > 1)
-          arrayList.Add(new CalibrationItem(context, (Intrinsics.Slot) slot, CalibrationItem.Concatenate(descriptorsFromSlot)));
+        else if (descriptorsFromSlot.Count > 1)
+          arrayList.Add(new CalibrationItem(context, slot, CalibrationItem.Concatenate(descriptorsFromSlot)));
       }
     }
     return (CalibrationItem[]) arrayList.ToArray(typeof (CalibrationItem));
@@ -69,7 +69,7 @@ public class CalibrationItem : Primitives.Setup, Spa.Functions.ServiceInterface.
   /// <param name="context">The context of setup management system.</param>
   /// <param name="target">The test channel on which the instrument is going to perform calibration.</param>
   /// <exception cref="ArgumentNullException"><paramref name= "context"/> or <paramref name= "target"/> is a <see langword="null"/> reference.</exception>
-  public CalibrationItem(Primitives.ISetupContext context, Generic.IResourceDescriptor target) : this(context, (Intrinsics.Slot) context.Configuration.MasklessMap[ Verify.NotNull(target)].Slot, Verify.NotNull(target))
+  public CalibrationItem(Primitives.ISetupContext context, Generic.IResourceDescriptor target) : this(context, context.Configuration.MasklessMap[ Verify.NotNull(target)].Slot, Verify.NotNull(target))
   {
   }
   private CalibrationItem(Primitives.ISetupContext context, Intrinsics.Slot slot, DataModels.IDescriptor target) : base(context)
@@ -209,14 +209,14 @@ public class CalibrationItem : Primitives.Setup, Spa.Functions.ServiceInterface.
   }
   private void InvokeCalibration()
   {
-    base.Context.Cuio.Write((Intrinsics.ICommand) this.rcv);
-    base.Context.Cuio.Write((Intrinsics.ICommand) this.ca);
+    base.Context.Cuio.Write(this.rcv);
+    base.Context.Cuio.Write(this.ca);
     this.UpdateResult(CalibrationItem.None);
     while (!this.aborting)
     {
       try
       {
-        base.Context.Cuio.Write((Intrinsics.ICommand) new Intrinsics.SystErrQ());
+        base.Context.Cuio.Write(new Intrinsics.SystErrQ());
         Intrinsics.SystErrQR systErrQr = Intrinsics.SystErrQR.Parse(this.Context.Cuio.ReadCsvAsStringArray(timeout));
         if (systErrQr.Code == 0)
         {
@@ -245,7 +245,7 @@ public class CalibrationItem : Primitives.Setup, Spa.Functions.ServiceInterface.
     {
       try
       {
-        base.Context.Cuio.Write((Intrinsics.ICommand) new Intrinsics.SystErrQ());
+        base.Context.Cuio.Write(new Intrinsics.SystErrQ());
         Intrinsics.SystErrQR systErrQr = Intrinsics.SystErrQR.Parse(this.Context.Cuio.ReadCsvAsStringArray(timeout));
         this.UpdateResult(systErrQr.Code == 0 ? CalibrationItem.None : CalibrationItem.Fail);
       }
@@ -274,7 +274,7 @@ public class CalibrationItem : Primitives.Setup, Spa.Functions.ServiceInterface.
     Generic.ResourceDescriptorSet resourceDescriptors = context.Configuration.MasklessMap.GetResourceDescriptors();
     for (int index = 0; index < resourceDescriptors.Count; ++index)
     {
-      if (context.Configuration.MasklessMap[ (Generic.IResourceDescriptor) resourceDescriptors[ index]].Slot.Equals((object) slot))
+      if (context.Configuration.MasklessMap[ resourceDescriptors[ index]].Slot.Equals(slot))
         descriptorsFromSlot.Add(resourceDescriptors[ index]);
     }
     return descriptorsFromSlot;
@@ -283,7 +283,7 @@ public class CalibrationItem : Primitives.Setup, Spa.Functions.ServiceInterface.
     Generic.IResourceDescriptorSet set)
   {
     System.Collections.ArrayList arrayList = new System.Collections.ArrayList();
-    for (int index = 0; index < ((DataModels.IDescriptorSet) set).Count; ++index)
+    for (int index = 0; index < set.Count; ++index)
       arrayList.Add(set[ index].ToString());
     return new DataModels.Descriptor(string.Join(",", (string[]) arrayList.ToArray(typeof (string))));
   }

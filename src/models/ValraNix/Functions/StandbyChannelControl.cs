@@ -599,7 +599,7 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Functions
 
     private Smu GetSmu(SmuDescriptor unit)
     {
-      return base.MapInCtxt((ISmuDescriptor) unit);
+      return base.MapInCtxt(unit);
     }
 
     private bool TestSmuCanStandby(Smu smu)

@@ -22,16 +22,16 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Functions
       public static UnitDiagnosisItem CreateGndu(ISetupContext context, GnduSmu gndu)
       {
          return new UnitDiagnosisItem(context, 
-                                      (Slot)((ChannelUnit)gndu).Slot, 
+                                      gndu.Slot, 
                                       new Descriptor(string.Empty), 
-                                      ((ChannelUnit)gndu).Model, ((ChannelUnit)gndu).Revision);
+                                      gndu.Model, gndu.Revision);
 
       }
 
       public UnitDiagnosisItem(ISetupContext context, IResourceDescriptor resDscr)
        : this(Verify.NotNull(context),
-              (Slot)Verify.NotNull(context).Configuration.MasklessMap[Verify.NotNull(resDscr)].Slot,
-              (IDescriptor)Verify.NotNull(resDscr),
+              Verify.NotNull(context).Configuration.MasklessMap[Verify.NotNull(resDscr)].Slot,
+              Verify.NotNull(resDscr),
               Verify.NotNull(context).Configuration.MasklessMap[Verify.NotNull(resDscr)].Model,
               Verify.NotNull(context).Configuration.MasklessMap[Verify.NotNull(resDscr)].Revision)
       { }
@@ -43,7 +43,7 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Functions
       */
       public UnitDiagnosisItem(ISetupContext context, IResourceDescriptor resDscr, IDescriptor targets)
        : this(Verify.NotNull(context),
-              (Slot)Verify.NotNull(context).Configuration.MasklessMap[Verify.NotNull(resDscr)].Slot,
+              Verify.NotNull(context).Configuration.MasklessMap[Verify.NotNull(resDscr)].Slot,
               Verify.NotNull(targets),
               Verify.NotNull(context).Configuration.MasklessMap[Verify.NotNull(resDscr)].Model,
               Verify.NotNull(context).Configuration.MasklessMap[Verify.NotNull(resDscr)].Revision)
