@@ -587,34 +587,34 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Functions
 
 		private void Collect (DatumDescriptorSet buffer, IChannelDataReader reader)
 		{
-			DatumDescriptorSet consumer = reader.CloneDatumDscrs ();
+			DatumDescriptorSet descriptors = reader.CloneDatumDscrs ();
 
-			for (Int32 i = 0; i < consumer.Count; i++)
+			for (Int32 i = 0; i < descriptors.Count; i++)
 			{
 				try
 				{
-					buffer.Add (consumer[i]);
+					buffer.Add (descriptors[i]);
 				}
 				catch (ArgumentException)
 				{
-					throw new DuplicateDataNameException (consumer[i].Name);
+					throw new DuplicateDataNameException (descriptors[i].Name);
 				}
 			}
 		}
 
 		private void Collect (DatumDescriptorSet buffer, NanDataGeneratorSet reader)
 		{
-			DatumDescriptorSet consumer = reader.CloneDatumDscrs ();
+			DatumDescriptorSet descriptors = reader.CloneDatumDscrs ();
 
-			for (Int32 i = 0; i < consumer.Count; i++)
+			for (Int32 i = 0; i < descriptors.Count; i++)
 			{
 				try
 				{
-					buffer.Add (consumer[i]);
+					buffer.Add (descriptors[i]);
 				}
 				catch (ArgumentException)
 				{
-					throw new DuplicateDataNameException (consumer[i].Name);
+					throw new DuplicateDataNameException (descriptors[i].Name);
 				}
 			}
 		}

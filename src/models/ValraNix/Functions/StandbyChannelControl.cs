@@ -374,7 +374,7 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Functions
     private void MakePortsStandbyOff()
     {
       // always assign selector ports currently assigned for standby operation
-      ChannelUnitPortCollection selectorPorts = this.SwtichToStandbyOffPorts();
+      ChannelUnitPortCollection selectorPorts = this.SwitchToStandbyOffPorts();
 
       Context.Cuio.OpenQueue();
 
@@ -454,7 +454,7 @@ namespace Agilent.B1500.Instrumentation.Models.ValraNix.Functions
       return standbySelectorPorts;
     }
 
-    private ChannelUnitPortCollection SwtichToStandbyOffPorts()
+    private ChannelUnitPortCollection SwitchToStandbyOffPorts()
     {
       ArrayList standby = new ArrayList();
       ChannelUnitPortCollection standbySelectorPorts = new ChannelUnitPortCollection();
